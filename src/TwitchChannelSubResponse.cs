@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// One page of subscribers. _total counts all of them, not just this page, and GetSubscriptionUsers
+/// compares it against the offset to decide whether to fetch more.
+/// </summary>
+[Serializable]
+public class TwitchChannelSubscriberResponse
+{
+    public int _total;
+    public List<TwitchSubscription> subscriptions;
+}
+
+[Serializable]
+public class TwitchUser
+{
+    public string _id;
+    public string bio;
+    public DateTime created_at;
+    public string display_name;
+    public string logo;
+    public string name;
+    public string type;
+    public DateTime updated_at;
+}
+
+[Serializable]
+public class TwitchSubscription
+{
+    public string _id;
+    public DateTime created_at;
+    public string sub_plan;
+    public string sub_plan_name;
+    /// <summary>
+    /// The nested user object is filled from the same JSON by field name.
+    /// </summary>
+    public TwitchUser user;
+}

@@ -21,6 +21,10 @@ public class TwitchChat : MonoBehaviour
     public string username;
     public string password;
     public string channelName;
+    [SerializeField]
+    string ircHost = "irc.chat.twitch.tv";
+    [SerializeField]
+    int ircPort = 6667;
 
     void Awake()
     {
@@ -61,7 +65,7 @@ public class TwitchChat : MonoBehaviour
 
     void Connect()
     {
-        twitchClient = new TcpClient("irc.chat.twitch.tv", 6667);
+        twitchClient = new TcpClient(ircHost, ircPort);
         reader = new StreamReader(twitchClient.GetStream());
         writer = new StreamWriter(twitchClient.GetStream());
 
@@ -90,6 +94,7 @@ public class TwitchChat : MonoBehaviour
         if (writer != null)
         {
             writer.WriteLine("PART #" + channelName);
+            writer.Flush();
         }
     }
 

@@ -27,6 +27,10 @@ public class TwitchConnection : MonoBehaviour
     string ownAuthUrl;
     [SerializeField]
     bool forceVerify = true;
+    [SerializeField]
+    string apiUrl = "https://api.twitch.tv";
+    [SerializeField]
+    string idUrl = "https://id.twitch.tv";
 
     string ownAuthId;
     string authToken;
@@ -115,7 +119,7 @@ public class TwitchConnection : MonoBehaviour
 
     IEnumerator RequestTwitchRevoke()
     {
-        using (WWW www = new WWW("https://id.twitch.tv/oauth2/revoke?client_id=" + clientId + "&token=" + authToken, new WWWForm()))
+        using (WWW www = new WWW(idUrl + "/oauth2/revoke?client_id=" + clientId + "&token=" + authToken, new WWWForm()))
         {
             yield return www;
         }
@@ -129,7 +133,7 @@ public class TwitchConnection : MonoBehaviour
             yield break;
         }
 
-        using (WWW www = new WWW("https://api.twitch.tv/kraken/channel", null, GetRequestHeaders(true)))
+        using (WWW www = new WWW(apiUrl + "/kraken/channel", null, GetRequestHeaders(true)))
         {
             yield return www;
             // Success is judged only by the STATUS header containing "200". Anything else is
@@ -156,7 +160,7 @@ public class TwitchConnection : MonoBehaviour
         // Pages of 100 are fetched one after another. With _total 250, pages start at 0, 100 and
         // 200, then 250 > 300 is false and paging stops.
         int limit = 100;
-        using (WWW www = new WWW("https://api.twitch.tv/kraken/channels/" + userid + "/subscriptions?limit=" + limit + "&offset=" + offset, null, GetRequestHeaders(true)))
+        using (WWW www = new WWW(apiUrl + "/kraken/channels/" + userid + "/subscriptions?limit=" + limit + "&offset=" + offset, null, GetRequestHeaders(true)))
         {
             yield return www;
             // If page doesn't have 200 status its not a success, do nothing with results
@@ -255,6 +259,6 @@ public class TwitchConnection : MonoBehaviour
     {
         // force_verify is lower-cased to "true"/"false". state carries the same ownAuthId that is
         // later polled at ownAuthUrl.
-        Application.OpenURL("https://id.twitch.tv/oauth2/authorize?response_type=token&client_id=" + clientId + "&redirect_uri=" + redirectURI + "&scope=" + scope + "&force_verify=" + forceVerify.ToString().ToLower() + "&state=" + ownAuthId);
+        Application.OpenURL(idUrl + "/oauth2/authorize?response_type=token&client_id=" + clientId + "&redirect_uri=" + redirectURI + "&scope=" + scope + "&force_verify=" + forceVerify.ToString().ToLower() + "&state=" + ownAuthId);
     }
 }

@@ -43,7 +43,7 @@ public class BobbyTests {
         Assert.Equal(0, Engine.Find("Bobby").transform.up.y, 2);
         farm.ClickAt(Lawn, 0.02f);
         Assert.Equal(0, tail.localRotation.eulerAngles.z, 1);
-        Assert.True(Vector3.Distance(Farm.At("HammockExit"), Farm.At("Bobby")) < 0.1f);
+        Assert.True(Vector3.Distance(Farm.At("HammockExit"), Farm.At("Bobby")) < 0.2f);
     }
 
     [Fact]

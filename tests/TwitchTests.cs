@@ -1,0 +1,132 @@
+using System.IO;
+using System.Threading;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+public sealed class TwitchTests : System.IDisposable {
+    readonly TwitchServer twitch = new TwitchServer("farm", new[] { "alice" }.Concat(Enumerable.Range(1, 249).Select(i => "sub" + i)));
+    readonly StringWriter log = new StringWriter();
+    readonly string url;
+    readonly int ircPort = Farm.FreePort();
+
+    public TwitchTests() {
+        var httpPort = Farm.FreePort();
+        url = "http://127.0.0.1:" + httpPort;
+        twitch.Log = TextWriter.Synchronized(log);
+        twitch.Start(httpPort, ircPort);
+    }
+
+    public void Dispose() => twitch.Stop();
+
+    Farm Start(string dataPath = null) => new Farm(dataPath, url, ircPort);
+
+    static string Token(Farm farm) => File.ReadAllLines(Path.Combine(farm.DataPath, "playerprefs.txt"))
+        .Where(l => l.StartsWith("authToken\t")).Select(l => l.Substring(10)).SingleOrDefault();
+
+    /// <summary>Connects, and opens the authorize page as the person would.</summary>
+    static string SignIn(Farm farm) {
+        var screen = farm.Type("do TwitchConnection StartConnectingToTwitch", "wait 0.2");
+        var authorize = Regex.Match(screen, "Browser: open (.*)").Groups[1].Value;
+        new HttpClient().GetStringAsync(authorize).Wait();
+        return screen + farm.Type("wait 3");
+    }
+
+    [Fact]
+    public void SignInSavesTheTokenJoinsTheChatAndFetchesEverySubscriberPage() {
+        using var farm = Start();
+        Assert.Contains("TwitchConnected: canvas shown", SignIn(farm));
+        Assert.Equal(30, Token(farm).Length);
+        farm.Type("wait 1");
+        var seen = log.ToString();
+        Assert.Contains("JOIN #farm", seen);
+        Assert.Contains("PRIVMSG #farm :Whello from the farm.", seen);
+        foreach (var offset in new[] { 0, 100, 200 }) Assert.Contains("/subscriptions?limit=100&offset=" + offset, seen);
+        Assert.DoesNotContain("offset=300", seen);
+    }
+
+    [Fact]
+    public void AnAnswerThatIsNotA30CharacterTokenShowsTheErrorMenu() {
+        using var farm = Start();
+        typeof(TwitchConnection).GetField("ownAuthUrl", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .SetValue(TwitchConnection.Instance, url + "/wrongpath/");
+        var screen = SignIn(farm);
+        Assert.Contains("TwitchConnectErrorMenu: canvas shown", screen);
+        Assert.DoesNotContain("TwitchConnected: canvas shown", screen);
+        Assert.Null(Token(farm));
+    }
+
+    [Fact]
+    public void ASecondStartSignsInFromTheSavedPrefs() {
+        string dataPath;
+        using (var farm = Start()) {
+            SignIn(farm);
+            dataPath = farm.DataPath;
+        }
+        using var next = Start(dataPath);
+        next.Type("wait 1");
+        Assert.Contains("TwitchConnected: canvas shown", next.Screen);
+        Assert.DoesNotContain("Browser", next.Screen);
+        Assert.Equal(2, Regex.Matches(log.ToString(), "bobbythegoat: JOIN #farm").Count);
+    }
+
+    [Fact]
+    public void DisconnectPartsTheChatRevokesTheTokenAndClearsThePrefs() {
+        using var farm = Start();
+        SignIn(farm);
+        var token = Token(farm);
+        farm.Type("do GameController ShowTwitchConnectionMenu true");
+        var screen = farm.Type("do TwitchConnection DisconnectedFromTwitch", "wait 0.5");
+        Assert.Contains("TwitchConnected: canvas hidden", screen);
+        Assert.Contains("MainMenu: canvas shown", screen);
+        Assert.Contains("PRIVMSG #farm :Bye everybody!", log.ToString());
+        Assert.Contains("bobbythegoat: PART #farm", log.ToString());
+        Assert.Null(Token(farm));
+        var client = new HttpClient();
+        client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "OAuth " + token);
+        Assert.Equal(401, (int) client.GetAsync(url + "/kraken/channel").Result.StatusCode);
+    }
+
+    [Fact]
+    public void ChatCommandsBleatHonkJoinTheWheelAndMakeAnAvatar() {
+        using var farm = Start();
+        SignIn(farm);
+        using var viewer = new TcpClient("127.0.0.1", ircPort);
+        var say = new StreamWriter(viewer.GetStream()) { AutoFlush = true };
+        string Say(string line) {
+            say.WriteLine(line);
+            Thread.Sleep(100);
+            return farm.Type("wait 0.2");
+        }
+        Say("NICK alice\r\nJOIN #farm");
+        var bah = Say("PRIVMSG #farm :!bah");
+        Assert.Contains("Bleat: sound bah plays", bah);
+        Assert.Contains("BobbyTag: text \"alice made me say bah!\"", bah);
+        Assert.DoesNotContain("Horn", Say("PRIVMSG #farm :!horn"));
+        farm.Type("wait 1");
+        Assert.Contains("BobbyTag: text \"alice made me sound the horn!\"", Say("PRIVMSG #farm :!horn"));
+        Assert.Contains("JoinLog: text \"alice joined", Say("PRIVMSG #farm :!join"));
+        Assert.Equal(new[] { true }, GiveawayWheel.Instance.contestantsSubStatus);
+        Say("PRIVMSG #farm :!joinharem");
+        Assert.Equal("alice", ViewerAvatars.Instance.activeViewerAvatars.Single().userName);
+        Assert.Contains("bobbythegoat: PONG tmi.twitch.tv", log.ToString());
+    }
+
+    [Fact]
+    public void OnlyExactCommandsCount() {
+        using var farm = Start();
+        SignIn(farm);
+        using var viewer = new TcpClient("127.0.0.1", ircPort);
+        var say = new StreamWriter(viewer.GetStream()) { AutoFlush = true };
+        say.WriteLine("NICK bob\r\nJOIN #farm");
+        foreach (var line in new[] { "!bahh", "!join me", "!joinharem please", "bah" }) {
+            say.WriteLine("PRIVMSG #farm :" + line);
+            Thread.Sleep(100);
+            Assert.DoesNotMatch("Bleat|JoinLog|AvatarNameTag", farm.Type("wait 0.2"));
+        }
+        Assert.Contains("bob: PRIVMSG #farm :bah", log.ToString());
+    }
+}

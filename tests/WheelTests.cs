@@ -10,9 +10,10 @@ public class WheelTests {
     public void ASpinNamesTheContestantLastUnderTheArrow() {
         using var farm = new Farm();
         var wheel = Farm.Get<Rigidbody>("Wheel");
-        farm.Type("hold Space", "wait 0.6", "release Space");
+        farm.Type("hold Space", "wait 0.6", "release Space", "do Radio ToggleHipHurra");
         Assert.Equal(Vector3.zero, wheel.angularVelocity);
         var entered = farm.ClickAt(new Vector3(0, 0, 13.5f), 4.5f);
+        Assert.Contains("Radio: sound hiphurrasang stops", entered);
         Assert.Contains("WheelArea: sound wheeltheme plays", entered);
         Assert.Contains("WheelCanvas: canvas shown", entered);
         var screen = farm.Type("do GiveawayWheel AddDemoContestants 5", "hold Space", "wait 1.5", "release Space", "wait 8");

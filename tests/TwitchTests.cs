@@ -90,27 +90,31 @@ public sealed class TwitchTests : System.IDisposable {
         Assert.Equal(401, (int) client.GetAsync(url + "/kraken/channel").Result.StatusCode);
     }
 
+    /// <summary>A viewer in the channel: each line it says is followed by a short wait in the game.</summary>
+    System.Func<string, string> Viewer(Farm farm, string nick) {
+        var say = new StreamWriter(new TcpClient("127.0.0.1", ircPort).GetStream()) { AutoFlush = true };
+        say.WriteLine($"NICK {nick}\r\nJOIN #farm");
+        return line => {
+            say.WriteLine("PRIVMSG #farm :" + line);
+            Thread.Sleep(100);
+            return farm.Type("wait 0.2");
+        };
+    }
+
     [Fact]
     public void ChatCommandsBleatHonkJoinTheWheelAndMakeAnAvatar() {
         using var farm = Start();
         SignIn(farm);
-        using var viewer = new TcpClient("127.0.0.1", ircPort);
-        var say = new StreamWriter(viewer.GetStream()) { AutoFlush = true };
-        string Say(string line) {
-            say.WriteLine(line);
-            Thread.Sleep(100);
-            return farm.Type("wait 0.2");
-        }
-        Say("NICK alice\r\nJOIN #farm");
-        var bah = Say("PRIVMSG #farm :!bah");
+        var say = Viewer(farm, "alice");
+        var bah = say("!bah");
         Assert.Contains("Bleat: sound bah plays", bah);
         Assert.Contains("BobbyTag: text \"alice made me say bah!\"", bah);
-        Assert.DoesNotContain("Horn", Say("PRIVMSG #farm :!horn"));
+        Assert.DoesNotContain("Horn", say("!horn"));
         farm.Type("wait 1");
-        Assert.Contains("BobbyTag: text \"alice made me sound the horn!\"", Say("PRIVMSG #farm :!horn"));
-        Assert.Contains("JoinLog: text \"alice joined", Say("PRIVMSG #farm :!join"));
+        Assert.Contains("BobbyTag: text \"alice made me sound the horn!\"", say("!horn"));
+        Assert.Contains("JoinLog: text \"alice joined", say("!join"));
         Assert.Equal(new[] { true }, GiveawayWheel.Instance.contestantsSubStatus);
-        Say("PRIVMSG #farm :!joinharem");
+        say("!joinharem");
         Assert.Equal("alice", ViewerAvatars.Instance.activeViewerAvatars.Single().userName);
         Assert.Contains("bobbythegoat: PONG tmi.twitch.tv", log.ToString());
     }
@@ -119,13 +123,9 @@ public sealed class TwitchTests : System.IDisposable {
     public void OnlyExactCommandsCount() {
         using var farm = Start();
         SignIn(farm);
-        using var viewer = new TcpClient("127.0.0.1", ircPort);
-        var say = new StreamWriter(viewer.GetStream()) { AutoFlush = true };
-        say.WriteLine("NICK bob\r\nJOIN #farm");
+        var say = Viewer(farm, "bob");
         foreach (var line in new[] { "!bahh", "!join me", "!joinharem please", "bah" }) {
-            say.WriteLine("PRIVMSG #farm :" + line);
-            Thread.Sleep(100);
-            Assert.DoesNotMatch("Bleat|JoinLog|AvatarNameTag", farm.Type("wait 0.2"));
+            Assert.DoesNotMatch("Bleat|JoinLog|AvatarNameTag", say(line));
         }
         Assert.Contains("bob: PRIVMSG #farm :bah", log.ToString());
     }

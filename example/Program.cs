@@ -64,7 +64,7 @@ public static class Program {
                     break;
             }
         }
-        catch (Exception e) when (e is IndexOutOfRangeException || e is ArgumentException || e is FormatException || e is NullReferenceException) {
+        catch (Exception e) {
             Engine.Out.WriteLine($"cannot run \"{line}\": {e.Message}");
         }
     }

@@ -151,9 +151,9 @@ namespace UnityEngine.AI {
         }
 
         internal override void EngineUpdate() {
+            if (!walking) return;
             var way = destination - transform.position;
             way.y = 0;
-            if (!walking) return;
             if (way.magnitude <= speed * Time.deltaTime) {
                 transform.position += way;
                 walking = false;

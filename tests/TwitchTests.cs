@@ -29,7 +29,8 @@ public sealed class TwitchTests : System.IDisposable {
 
     /// <summary>Connects, and opens the authorize page as the person would.</summary>
     static string SignIn(Farm farm) {
-        var screen = farm.Type("do TwitchConnection StartConnectingToTwitch", "wait 0.2");
+        var screen = farm.Type("do TwitchConnection StartConnectingToTwitch");
+        for (int i = 0; i < 50 && !screen.Contains("Browser"); i++) screen += farm.Type("wait 0.1");
         var authorize = Regex.Match(screen, "Browser: open (.*)").Groups[1].Value;
         new HttpClient().GetStringAsync(authorize).Wait();
         return screen + farm.Type("wait 3");

@@ -29,6 +29,10 @@ public class Avatar : MonoBehaviour {
 
     public string userName;
     public DateTime avatarCreated;
+    /// <summary>
+    /// Which of ViewerAvatars' prefabs this avatar was made from, so a save brings back the same kind.
+    /// </summary>
+    public int avatarIndex;
     public TextOverObject textOverObject;
 
     void Start() {

@@ -55,6 +55,7 @@ public class SaveManager : MonoBehaviour
             Avatar viewerAvatar = ViewerAvatars.Instance.activeViewerAvatars[i];
             viewerUserNamesArrayTemp[i] = viewerAvatar.userName;
             viewerAvatarCreatedArrayTemp[i] = viewerAvatar.avatarCreated;
+            viewerAvatarIndexArrayTemp[i] = viewerAvatar.avatarIndex;
 
             // save their position and rotation!
             viewerAvatarPositionArrayTemp[i] = viewerAvatar.transform.position;

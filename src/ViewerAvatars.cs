@@ -27,6 +27,7 @@ public class ViewerAvatars : MonoBehaviour {
     public void SpawnAvatar(int avatarIndex, Vector3 position, Quaternion rotation, string userName, DateTime created) {
         var avatar = Instantiate(avatarPrefabs[avatarIndex], position, rotation);
         avatar.LoadFromSave(userName, created);
+        avatar.avatarIndex = avatarIndex;
         activeViewerAvatars.Add(avatar);
     }
 }

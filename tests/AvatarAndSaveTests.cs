@@ -32,17 +32,19 @@ public class AvatarAndSaveTests {
     [Fact]
     public void QuittingSavesTheCollarAndAvatarsForTheNextStart() {
         string dataPath;
-        (string, System.DateTime, Vector3, Quaternion)[] saved;
+        (string, string, System.DateTime, Vector3, Quaternion)[] saved;
         using (var farm = new Farm()) {
             dataPath = farm.DataPath;
-            farm.Type("do ViewerAvatars AddNewViewerAvatar alice", "do ViewerAvatars AddNewViewerAvatar bob", "wait 2");
+            farm.Type("do ViewerAvatars AddNewViewerAvatar alice", "do ViewerAvatars AddNewViewerAvatar bob",
+                "do ViewerAvatars AddNewViewerAvatar carol", "wait 2");
             Farm.Get<PlayerController>("Bobby").SetActiveCollar(Collar.Collars.spikey);
-            saved = Avatars.Select(a => (a.userName, a.avatarCreated, a.transform.position, a.transform.rotation)).ToArray();
+            saved = Avatars.Select(a => (a.name, a.userName, a.avatarCreated, a.transform.position, a.transform.rotation)).ToArray();
         }
+        Assert.Contains(saved, a => a.Item1 == "SheepAvatar(Clone)");
         Assert.True(File.Exists(Path.Combine(dataPath, "gamesave.save")));
         using var next = new Farm(dataPath);
         Assert.Contains("SpikeyCollar: shown", next.Screen);
-        Assert.Equal(saved, Avatars.Select(a => (a.userName, a.avatarCreated, a.transform.position, a.transform.rotation)));
+        Assert.Equal(saved, Avatars.Select(a => (a.name, a.userName, a.avatarCreated, a.transform.position, a.transform.rotation)));
         next.Type("wait 0.1");
         Assert.Contains("AvatarNameTag - Bob: text \"Bob\"", next.Screen);
     }

@@ -37,10 +37,10 @@ namespace UnityEngine {
 
         public static GameObject Find(string name) => objects.FirstOrDefault(o => o.name == name && o.inScene);
 
+        /// <summary>Prefabs and a scene still being built print nothing.</summary>
         public static void Print(Object who, string what) {
-            if (running && (!(who is GameObject go) || go.inScene) && (!(who is Component c) || c.gameObject.inScene)) {
-                Print(who.name, what);
-            }
+            var owner = who as GameObject ?? (who as Component)?.gameObject;
+            if (running && (owner is null || owner.inScene)) Print(who.name, what);
         }
 
         public static void Print(string who, string what) => Out.WriteLine($"[{Time.time,6:F2}] {who}: {what}");

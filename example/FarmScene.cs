@@ -82,7 +82,7 @@ public static class FarmScene {
         var wheel = Child("Wheel", wheelStand.transform, Vector3.zero, typeof(Rigidbody));
         var wheelRB = wheel.GetComponent<Rigidbody>();
         wheelRB.useGravity = false;
-        wheelRB.mass = 2;
+        wheelRB.mass = 1;
         wheelRB.angularDrag = 1;
         var arrow = Box("Arrow", wheelStand.transform.position + new Vector3(0, 2, 0), new Vector3(0.3f, 0.3f, 0.3f), true).gameObject;
         Add<GiveawayWheelArrow>(arrow, ("namePlateText", Text("NamePlate", wheelCanvas.transform)));

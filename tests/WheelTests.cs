@@ -16,7 +16,7 @@ public class WheelTests {
         Assert.Contains("Radio: sound hiphurrasang stops", entered);
         Assert.Contains("WheelArea: sound wheeltheme plays", entered);
         Assert.Contains("WheelCanvas: canvas shown", entered);
-        var screen = farm.Type("do GiveawayWheel AddDemoContestants 5", "hold Space", "wait 1.5", "release Space", "wait 8");
+        var screen = farm.Type("do GiveawayWheel AddDemoContestants 5", "hold Space", "wait 1.5", "release Space", "wait 9");
         Assert.Equal(5, Regex.Matches(screen, "JoinSound: sound join plays").Count);
         Assert.Contains("WheelArea: sound wheeltheme stops", screen);
         var plates = Regex.Matches(screen, "NamePlate: text \"(.*)\"").Select(m => m.Groups[1].Value).ToList();

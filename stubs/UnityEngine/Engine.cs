@@ -56,7 +56,7 @@ namespace UnityEngine {
             running = true;
             Time.time = frameCount * FrameTime;
 
-            foreach (var root in objects.ToList()) AwakeTree(root);
+            foreach (var root in objects.Where(o => !o.transform.parent).ToList()) AwakeTree(root);
             foreach (var b in Behaviours().Where(b => b.enabled && !b.started).ToList()) {
                 b.started = true;
                 Send(b, "Start");

@@ -63,8 +63,7 @@ public class ExtendedFlycam : MonoBehaviour
 			if (Input.GetKey (KeyCode.E)) { transform.position -= transform.up * climbSpeed * Time.deltaTime; }
 		}
 
-		// Cleared after any active frame, so the opening look-at applies only until control
-		// begins.
+		// Cleared after any active frame; the mouse look then goes on from the opening aim.
 		lookingAtBobby = false;
 	}
 	
@@ -73,5 +72,9 @@ public class ExtendedFlycam : MonoBehaviour
 	private void LookAtBobby() {
 		lookingAtBobby = true;
 		transform.LookAt(boyGoatBobby, Vector3.up);
+		// Yaw and pitch start from that aim, so the mouse look does not snap back to them at zero.
+		Vector3 aim = transform.localRotation.eulerAngles;
+		rotationX = aim.y;
+		rotationY = aim.x > 180 ? 360 - aim.x : -aim.x;
 	}
 }

@@ -44,10 +44,14 @@ public class MenuAndCameraTests {
     public void FlyCameraLooksAndMovesOnlyWhilePlaying() {
         using var farm = new Farm();
         var camera = Engine.Find("FlyCam").transform;
-        Assert.True(Vector3.Cross(camera.forward, (Farm.At("Bobby") - camera.position).normalized).magnitude < 0.01f);
+        bool LooksAtBobby() => Vector3.Cross(camera.forward, (Farm.At("Bobby") - camera.position).normalized).magnitude < 0.01f;
+        Assert.True(LooksAtBobby());
         farm.Type("hold W", "wait 0.5", "release W", "mouse 50 0");
         Assert.Equal(new Vector3(0, 4, -8), camera.position);
-        farm.Type("press Escape", "mouse 50 0", "hold W", "wait 1", "release W");
+        farm.Type("press Escape", "wait 0.1");
+        Assert.True(LooksAtBobby());
+        // Levels the view (it looks down 26.57 degrees at Bobby) and turns it to +X.
+        farm.Type("mouse 50 14.758", "hold W", "wait 1", "release W");
         Assert.Equal(10.2f, camera.position.x, 1);
         farm.Type("hold LeftShift", "hold W", "wait 1", "release W", "release LeftShift");
         Assert.Equal(40.8f, camera.position.x, 1);

@@ -52,9 +52,9 @@ public class PlayerMoveAndLook : MonoBehaviour {
         }
         else if (isJumping) {
             Debug.Log(rb.velocity);
-            // With no input in the air, horizontal speed is held between 0 and 3 on both axes.
-            rb.velocity = new Vector3(Mathf.Clamp(rb.velocity.x, 0, 3), rb.velocity.y,
-                Mathf.Clamp(rb.velocity.z, 0, 3));
+            // With no input in the air, horizontal speed is held between -3 and 3 on both axes.
+            rb.velocity = new Vector3(Mathf.Clamp(rb.velocity.x, -3, 3), rb.velocity.y,
+                Mathf.Clamp(rb.velocity.z, -3, 3));
         }
         
     }

@@ -88,6 +88,8 @@ public class BobbyTests {
         Assert.Equal(0, bobby.position.y, 3);
         farm.Type("press Space");
         Assert.True(body.velocity.y > 4);
+        farm.Type("wait 2", "hold S", "wait 1", "press Space", "release S", "wait 0.1");
+        Assert.True(body.velocity.z < -1);
     }
 
     [Fact]

@@ -65,6 +65,11 @@ public class TwitchChat : MonoBehaviour
 
     void Connect()
     {
+        // A dropped client is closed before it is replaced, which also closes its reader and writer.
+        if (twitchClient != null)
+        {
+            twitchClient.Close();
+        }
         twitchClient = new TcpClient(ircHost, ircPort);
         reader = new StreamReader(twitchClient.GetStream());
         writer = new StreamWriter(twitchClient.GetStream());
@@ -95,7 +100,10 @@ public class TwitchChat : MonoBehaviour
         {
             writer.WriteLine("PART #" + channelName);
             writer.Flush();
+            twitchClient.Close();
         }
+        // Update stays idle until a new sign-in sets the channel again, and then reconnects.
+        channelName = "";
     }
 
     void ReadChat()
@@ -118,8 +126,9 @@ public class TwitchChat : MonoBehaviour
                 {
                     isWhisper = true;
                 }
-                // It is a message
-                var splitPoint = message.Split(new char[] { ':' });
+                // It is a message: "@tags :prefix PRIVMSG #channel :text". Tag values and the text may
+                // hold ':', so the line is cut only at the first two " :".
+                var splitPoint = message.Split(new string[] { " :" }, 3, StringSplitOptions.None);
                 var userTags = splitPoint[0].Split(new char[] { ';' });
                 Dictionary<string, string> userTagsDictionary = new Dictionary<string, string>();
                 for (int i = 0; i < userTags.Length; i++)

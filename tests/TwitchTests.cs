@@ -89,6 +89,8 @@ public sealed class TwitchTests : System.IDisposable {
         var client = new HttpClient();
         client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "OAuth " + token);
         Assert.Equal(401, (int) client.GetAsync(url + "/kraken/channel").Result.StatusCode);
+        SignIn(farm);
+        Assert.Contains("Bleat: sound bah plays", Viewer(farm, "alice")("!bah"));
     }
 
     /// <summary>A viewer in the channel: each line it says is followed by a short wait in the game.</summary>
@@ -125,7 +127,7 @@ public sealed class TwitchTests : System.IDisposable {
         using var farm = Start();
         SignIn(farm);
         var say = Viewer(farm, "bob");
-        foreach (var line in new[] { "!bahh", "!join me", "!joinharem please", "bah" }) {
+        foreach (var line in new[] { "!bahh", "!bah:hi", "!join me", "!joinharem please", "bah" }) {
             Assert.DoesNotMatch("Bleat|JoinLog|AvatarNameTag", say(line));
         }
         Assert.Contains("bob: PRIVMSG #farm :bah", log.ToString());

@@ -59,7 +59,7 @@ public class TwitchConnection : MonoBehaviour
     {
         if (!isConnectedToTwitch)
         {
-            firstTimeTriedToAuth = Time.time;
+            firstTimeTriedToAuth = Time.realtimeSinceStartup;
             StartCoroutine(RequestUniqueIdAndCallTwitchAuth());
         }
         else
@@ -109,6 +109,7 @@ public class TwitchConnection : MonoBehaviour
         // Delete everything from memory, just to be safe
         authToken = null;
         ownAuthId = null;
+        subscriptions.Clear();
         PlayerPrefs.DeleteKey("authToken");
         PlayerPrefs.DeleteKey("ownAuthId");
         isConnectedToTwitch = false;
@@ -138,9 +139,12 @@ public class TwitchConnection : MonoBehaviour
             yield return www;
             // Success is judged only by the STATUS header containing "200". Anything else is
             // logged and the chain stops here.
-            if (!www.responseHeaders["STATUS"].Contains("200"))
+            // A failed request has no headers at all, and that takes the error branch too.
+            string status;
+            www.responseHeaders.TryGetValue("STATUS", out status);
+            if (status == null || !status.Contains("200"))
             {
-                Debug.Log("Error happened, status code: " + www.responseHeaders["STATUS"]);
+                Debug.Log("Error happened, status code: " + status);
                 Debug.Log("Error happened, text: " + www.text);
                 yield break;
             }
@@ -164,7 +168,9 @@ public class TwitchConnection : MonoBehaviour
         {
             yield return www;
             // If page doesn't have 200 status its not a success, do nothing with results
-            if (!www.responseHeaders["STATUS"].Contains("200"))
+            string status;
+            www.responseHeaders.TryGetValue("STATUS", out status);
+            if (status == null || !status.Contains("200"))
             {
                 // A failed page ends paging. Subscribers from earlier pages stay in the list.
                 yield break;

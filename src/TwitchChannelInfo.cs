@@ -18,8 +18,9 @@ public class TwitchChannelInfo
 	public string language;
 	public string _id;
 	public string name;
-	public DateTime created_at;
-	public DateTime updated_at;
+	// JsonUtility cannot fill a DateTime, so the times are kept as the API's text.
+	public string created_at;
+	public string updated_at;
 	public bool partner;
 	public string logo;
 	public string video_banner;

@@ -18,19 +18,20 @@ public class TwitchUser
 {
     public string _id;
     public string bio;
-    public DateTime created_at;
+    // JsonUtility cannot fill a DateTime, so the times are kept as the API's text.
+    public string created_at;
     public string display_name;
     public string logo;
     public string name;
     public string type;
-    public DateTime updated_at;
+    public string updated_at;
 }
 
 [Serializable]
 public class TwitchSubscription
 {
     public string _id;
-    public DateTime created_at;
+    public string created_at;
     public string sub_plan;
     public string sub_plan_name;
     /// <summary>

@@ -16,8 +16,9 @@ public class TwitchConnectionTokenInfo
 public class TwitchAuthorization
 {
     public List<string> scopes;
-    public DateTime created_at;
-    public DateTime updated_at;
+    // JsonUtility cannot fill a DateTime, so the times are kept as the API's text.
+    public string created_at;
+    public string updated_at;
 }
 
 [Serializable]

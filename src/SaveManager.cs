@@ -115,9 +115,11 @@ public class SaveManager : MonoBehaviour
         // The binder limits which types the file may name. See SaveGameBinder.
         bf.Binder = new SaveGameBinder();
 
-        FileStream file = File.Open(Application.persistentDataPath + "/gamesave.save", FileMode.Open);
-        SaveGame sg = (SaveGame)bf.Deserialize(file);
-        file.Close();
+        SaveGame sg;
+        using (FileStream file = File.Open(Application.persistentDataPath + "/gamesave.save", FileMode.Open))
+        {
+            sg = (SaveGame)bf.Deserialize(file);
+        }
 
         player.SetActiveCollar(sg.playerActiveCollar);
 

@@ -45,8 +45,9 @@ public class Avatar : MonoBehaviour {
             readyToReceiveNewState = false;
         }
 
-        // With no path left, the first pass starts a walk and the next one ends it.
-        if (activeState == AvatarState.Walk && !agent.hasPath) {
+        // With no path left and none still being found, the first pass starts a walk and the next
+        // one ends it.
+        if (activeState == AvatarState.Walk && !agent.hasPath && !agent.pathPending) {
             if (completedActiveState) {
                 completedActiveState = false;
                 MoveSomewhereElse();

@@ -139,6 +139,8 @@ namespace UnityEngine.AI {
 
         /// <summary>A disabled agent has no path, as in Unity.</summary>
         public bool hasPath => enabled && walking;
+        /// <summary>The straight path is found at once, so it is never pending.</summary>
+        public bool pathPending => false;
 
         public bool SetDestination(Vector3 target) {
             if (!enabled) {

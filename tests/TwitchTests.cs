@@ -93,15 +93,22 @@ public sealed class TwitchTests : System.IDisposable {
         Assert.Contains("Bleat: sound bah plays", Viewer(farm, "alice")("!bah"));
     }
 
-    /// <summary>A viewer in the channel: each line it says is followed by a short wait in the game.</summary>
+    /// <summary>
+    /// A viewer in the channel: each line it says is followed, once the stand-in has passed it on,
+    /// by a short wait in the game.
+    /// </summary>
     System.Func<string, string> Viewer(Farm farm, string nick) {
         var say = new StreamWriter(new TcpClient("127.0.0.1", ircPort).GetStream()) { AutoFlush = true };
-        say.WriteLine($"NICK {nick}\r\nJOIN #farm");
-        return line => {
-            say.WriteLine("PRIVMSG #farm :" + line);
-            Thread.Sleep(100);
+        string Said(string line) {
+            var heard = Regex.Escape($"irc {nick}: {line}{System.Environment.NewLine}");
+            var before = Regex.Matches(log.ToString(), heard).Count;
+            say.WriteLine(line);
+            for (int i = 0; i < 250 && Regex.Matches(log.ToString(), heard).Count == before; i++) Thread.Sleep(20);
             return farm.Type("wait 0.2");
-        };
+        }
+        say.WriteLine("NICK " + nick);
+        Said("JOIN #farm");
+        return line => Said("PRIVMSG #farm :" + line);
     }
 
     [Fact]

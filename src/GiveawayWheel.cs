@@ -136,15 +136,15 @@ public class GiveawayWheel : MonoBehaviour {
         var subscriberCount = contestantsSubStatus.FindAll(s => s.Equals(true)).Count;
         // Counts slice units: 1 per viewer and subLuckModifier per subscriber. For example, 3
         // viewers and 2 subscribers at 10 give 23 units, about 15.65 degrees each.
-        var secondsPerSlice = contestants.Count - subscriberCount + subscriberCount * subLuckModifier;
+        var totalSlices = contestants.Count - subscriberCount + subscriberCount * subLuckModifier;
         var runningTotal = 0;
-        var totalDegrees = 360 / (float) secondsPerSlice;
+        var degreesPerSlice = 360 / (float) totalSlices;
         
         for (int i = 0; i < contestants.Count; i++) {
             contestantsMarkers[i].localRotation = Quaternion.identity;
             // Each marker sits at the running slice total so far, so a subscriber's marker leaves
-            // a gap 10 times wider after it.
-            contestantsMarkers[i].Rotate(Vector3.right, runningTotal * totalDegrees);
+            // a gap subLuckModifier times wider after it.
+            contestantsMarkers[i].Rotate(Vector3.right, runningTotal * degreesPerSlice);
             var slices = 1;
             if (contestantsSubStatus[i]) {
                 slices *= subLuckModifier;

@@ -103,13 +103,11 @@ public class Avatar : MonoBehaviour {
 
     public Vector3 GetRandomTarget() {
         // Needs at least one spawn point, or Range gives 0 and the index throws.
-        var randomSpawnPoint = UnityEngine.Random.Range(0, ViewerAvatars.Instance.spawnPoints.Count);
-        return ViewerAvatars.Instance.spawnPoints[randomSpawnPoint];
+        return ViewerAvatars.Instance.spawnPoints[UnityEngine.Random.Range(0, ViewerAvatars.Instance.spawnPoints.Count)];
     }
 
     public void MoveSomewhereElse() {
-        var newTarget = GetRandomTarget();
-        agent.SetDestination(newTarget);
+        agent.SetDestination(GetRandomTarget());
     }
 
     /// <summary>

@@ -46,8 +46,7 @@ public class PlayerController : MonoBehaviour
 			aimSprite.transform.forward = -hit.normal;
 			// Lifts the marker 0.001 along its parent's up axis so it sits just above the surface
 			// it was placed on.
-			Vector3 pos = aimSprite.transform.localPosition + new Vector3(0, 0.001f, 0);
-			aimSprite.transform.localPosition = pos;
+			aimSprite.transform.localPosition += new Vector3(0, 0.001f, 0);
 
 			aimSprite.gameObject.SetActive(true);
 

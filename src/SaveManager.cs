@@ -62,7 +62,8 @@ public class SaveManager : MonoBehaviour
             viewerAvatarRotationArrayTemp[i] = viewerAvatar.transform.rotation;
         }
 
-        SaveGame gameSave = new SaveGame()
+        // Return your new populated game save object
+        return new SaveGame()
         {
             playerActiveCollar = player.activeCollar,
             viewerAvatarIndex = viewerAvatarIndexArrayTemp,
@@ -71,9 +72,6 @@ public class SaveManager : MonoBehaviour
             viewerAvatarPosition = viewerAvatarPositionArrayTemp,
             viewerAvatarRotation = viewerAvatarRotationArrayTemp
         };
-
-        // Return your new populated game save object
-        return gameSave;
     }
 
     // Completely overwrite the existing game file with a new one
@@ -142,11 +140,8 @@ public class SaveManager : MonoBehaviour
 
         SurrogateSelector ss = new SurrogateSelector();
 
-        Vector3SerializationSurrogate v3 = new Vector3SerializationSurrogate();
-        QuaternionSerializationSurrogate qua = new QuaternionSerializationSurrogate();
-
-        ss.AddSurrogate(typeof(Vector3), new StreamingContext(StreamingContextStates.All), v3);
-        ss.AddSurrogate(typeof(Quaternion), new StreamingContext(StreamingContextStates.All), qua);
+        ss.AddSurrogate(typeof(Vector3), new StreamingContext(StreamingContextStates.All), new Vector3SerializationSurrogate());
+        ss.AddSurrogate(typeof(Quaternion), new StreamingContext(StreamingContextStates.All), new QuaternionSerializationSurrogate());
 
         bf.SurrogateSelector = ss;
 

@@ -40,8 +40,7 @@ public class TextOverObject : MonoBehaviour
 
     private void SetTextPosition()
     {
-        Vector3 screenPos = Camera.main.WorldToScreenPoint(transform.position);
-        text.transform.position = screenPos;
+        text.transform.position = Camera.main.WorldToScreenPoint(transform.position);
     }
 
     public void ShowWhoSaidIt(string chatName)

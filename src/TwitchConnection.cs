@@ -244,13 +244,12 @@ public class TwitchConnection : MonoBehaviour
         {
             tokenType = "OAuth ";
         }
-        Dictionary<string, string> header = new Dictionary<string, string>()
+        return new Dictionary<string, string>()
         {
             { "Client-ID", clientId},
             { "Authorization", tokenType + authToken},
             { "Accept", "application/vnd.twitchtv.v5+json"}
         };
-        return header;
     }
 
     void DebugResponseHeaders(Dictionary<string, string> responseHeaders)

@@ -27,13 +27,21 @@ public sealed class TwitchTests : System.IDisposable {
     static string Token(Farm farm) => File.ReadAllLines(Path.Combine(farm.DataPath, "playerprefs.txt"))
         .Where(l => l.StartsWith("authToken\t")).Select(l => l.Substring(10)).SingleOrDefault();
 
-    /// <summary>Connects, and opens the authorize page as the person would.</summary>
-    static string SignIn(Farm farm) {
+    int Pongs() => Regex.Matches(log.ToString(), "bobbythegoat: PONG").Count;
+
+    /// <summary>
+    /// Connects, and opens the authorize page as the person would; then waits until the game has
+    /// joined the chat and answered its PING, or has shown the error menu.
+    /// </summary>
+    string SignIn(Farm farm) {
+        var pongs = Pongs();
         var screen = farm.Type("do TwitchConnection StartConnectingToTwitch");
         for (int i = 0; i < 50 && !screen.Contains("Browser"); i++) screen += farm.Type("wait 0.1");
         var authorize = Regex.Match(screen, "Browser: open (.*)").Groups[1].Value;
         new HttpClient().GetStringAsync(authorize).Wait();
-        return screen + farm.Type("wait 3");
+        screen += farm.Type("wait 3");
+        for (int i = 0; i < 50 && Pongs() == pongs && !screen.Contains("ErrorMenu"); i++) screen += farm.Type("wait 0.1");
+        return screen;
     }
 
     [Fact]
@@ -67,8 +75,9 @@ public sealed class TwitchTests : System.IDisposable {
             SignIn(farm);
             dataPath = farm.DataPath;
         }
+        var pongs = Pongs();
         using var next = Start(dataPath);
-        next.Type("wait 1");
+        for (int i = 0; i < 50 && Pongs() == pongs; i++) next.Type("wait 0.1");
         Assert.Contains("TwitchConnected: canvas shown", next.Screen);
         Assert.DoesNotContain("Browser", next.Screen);
         Assert.Equal(2, Regex.Matches(log.ToString(), "bobbythegoat: JOIN #farm").Count);

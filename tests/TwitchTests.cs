@@ -22,12 +22,20 @@ public sealed class TwitchTests : System.IDisposable {
 
     public void Dispose() => twitch.Stop();
 
+    /// <summary>
+    /// What the stand-in has logged so far. It logs from other threads through the synchronized
+    /// writer, which locks itself, so reading takes the same lock.
+    /// </summary>
+    string Seen() {
+        lock (twitch.Log) return log.ToString();
+    }
+
     Farm Start(string dataPath = null) => new Farm(dataPath, url, ircPort);
 
     static string Token(Farm farm) => File.ReadAllLines(Path.Combine(farm.DataPath, "playerprefs.txt"))
         .Where(l => l.StartsWith("authToken\t")).Select(l => l.Substring(10)).SingleOrDefault();
 
-    int Pongs() => Regex.Matches(log.ToString(), "bobbythegoat: PONG").Count;
+    int Pongs() => Regex.Matches(Seen(), "bobbythegoat: PONG").Count;
 
     /// <summary>
     /// Connects, and opens the authorize page as the person would; then waits until the game has
@@ -50,7 +58,7 @@ public sealed class TwitchTests : System.IDisposable {
         Assert.Contains("TwitchConnected: canvas shown", SignIn(farm));
         Assert.Equal(30, Token(farm).Length);
         farm.Type("wait 1");
-        var seen = log.ToString();
+        var seen = Seen();
         Assert.Contains("JOIN #farm", seen);
         Assert.Contains("PRIVMSG #farm :Whello from the farm.", seen);
         foreach (var offset in new[] { 0, 100, 200 }) Assert.Contains("/subscriptions?limit=100&offset=" + offset, seen);
@@ -80,7 +88,7 @@ public sealed class TwitchTests : System.IDisposable {
         for (int i = 0; i < 50 && Pongs() == pongs; i++) next.Type("wait 0.1");
         Assert.Contains("TwitchConnected: canvas shown", next.Screen);
         Assert.DoesNotContain("Browser", next.Screen);
-        Assert.Equal(2, Regex.Matches(log.ToString(), "bobbythegoat: JOIN #farm").Count);
+        Assert.Equal(2, Regex.Matches(Seen(), "bobbythegoat: JOIN #farm").Count);
     }
 
     [Fact]
@@ -92,8 +100,8 @@ public sealed class TwitchTests : System.IDisposable {
         var screen = farm.Type("do TwitchConnection DisconnectedFromTwitch", "wait 0.5");
         Assert.Contains("TwitchConnected: canvas hidden", screen);
         Assert.Contains("MainMenu: canvas shown", screen);
-        Assert.Contains("PRIVMSG #farm :Bye everybody!", log.ToString());
-        Assert.Contains("bobbythegoat: PART #farm", log.ToString());
+        Assert.Contains("PRIVMSG #farm :Bye everybody!", Seen());
+        Assert.Contains("bobbythegoat: PART #farm", Seen());
         Assert.Null(Token(farm));
         var client = new HttpClient();
         client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "OAuth " + token);
@@ -110,9 +118,9 @@ public sealed class TwitchTests : System.IDisposable {
         var say = new StreamWriter(new TcpClient("127.0.0.1", ircPort).GetStream()) { AutoFlush = true };
         string Said(string line) {
             var heard = Regex.Escape($"irc {nick}: {line}{System.Environment.NewLine}");
-            var before = Regex.Matches(log.ToString(), heard).Count;
+            var before = Regex.Matches(Seen(), heard).Count;
             say.WriteLine(line);
-            for (int i = 0; i < 250 && Regex.Matches(log.ToString(), heard).Count == before; i++) Thread.Sleep(20);
+            for (int i = 0; i < 250 && Regex.Matches(Seen(), heard).Count == before; i++) Thread.Sleep(20);
             return farm.Type("wait 0.2");
         }
         say.WriteLine("NICK " + nick);
@@ -135,7 +143,7 @@ public sealed class TwitchTests : System.IDisposable {
         Assert.Equal(new[] { true }, GiveawayWheel.Instance.contestantsSubStatus);
         say("!joinharem");
         Assert.Equal("alice", ViewerAvatars.Instance.activeViewerAvatars.Single().userName);
-        Assert.Contains("bobbythegoat: PONG tmi.twitch.tv", log.ToString());
+        Assert.Contains("bobbythegoat: PONG tmi.twitch.tv", Seen());
     }
 
     [Fact]
@@ -146,6 +154,6 @@ public sealed class TwitchTests : System.IDisposable {
         foreach (var line in new[] { "!bahh", "!bah:hi", "!join me", "!joinharem please", "bah" }) {
             Assert.DoesNotMatch("Bleat|JoinLog|AvatarNameTag", say(line));
         }
-        Assert.Contains("bob: PRIVMSG #farm :bah", log.ToString());
+        Assert.Contains("bob: PRIVMSG #farm :bah", Seen());
     }
 }

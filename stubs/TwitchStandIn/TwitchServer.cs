@@ -115,7 +115,6 @@ public class TwitchServer {
             using var reader = new StreamReader(client.Tcp.GetStream());
             string line;
             while ((line = reader.ReadLine()) != null) {
-                Log.WriteLine("irc " + (client.Nick ?? "?") + ": " + line);
                 var words = line.Split(' ', 3);
                 switch (words[0].ToUpperInvariant()) {
                     case "NICK":
@@ -140,6 +139,8 @@ public class TwitchServer {
                         }
                         break;
                 }
+                // Logged once handled, so a line in the log has been passed on.
+                Log.WriteLine("irc " + (client.Nick ?? "?") + ": " + line);
             }
         }
         catch (Exception e) when (e is IOException || e is ObjectDisposedException) { }

@@ -140,9 +140,7 @@ public class TwitchConnection : MonoBehaviour
             // Success is judged only by the STATUS header containing "200". Anything else is
             // logged and the chain stops here.
             // A failed request has no headers at all, and that takes the error branch too.
-            string status;
-            www.responseHeaders.TryGetValue("STATUS", out status);
-            if (status == null || !status.Contains("200"))
+            if (!www.responseHeaders.TryGetValue("STATUS", out string status) || !status.Contains("200"))
             {
                 Debug.Log("Error happened, status code: " + status);
                 Debug.Log("Error happened, text: " + www.text);
@@ -168,9 +166,7 @@ public class TwitchConnection : MonoBehaviour
         {
             yield return www;
             // If page doesn't have 200 status its not a success, do nothing with results
-            string status;
-            www.responseHeaders.TryGetValue("STATUS", out status);
-            if (status == null || !status.Contains("200"))
+            if (!www.responseHeaders.TryGetValue("STATUS", out string status) || !status.Contains("200"))
             {
                 // A failed page ends paging. Subscribers from earlier pages stay in the list.
                 yield break;
